@@ -16,6 +16,13 @@ namespace PriteTor.BI3D.Revit.Addin.MainWindow.External.BrowserConnector {
         // メッセージを受け取るイベントハンドラ用デリゲート
         public delegate void MessageReceivedEventHandler(object sender, MessageReceivedEventArgs e);
 
+        // ブラウザのウィンドウサイズの変更を通知するイベント
+        public event EventHandler<System.Drawing.Size> ResizedEvent;
+
+        public MessageHandler() {
+            InitializeComponent();
+        }
+
         // WM_COPYDATAのメッセージID
         internal const int WM_COPYDATA = 0x4A;
 
@@ -98,6 +105,11 @@ namespace PriteTor.BI3D.Revit.Addin.MainWindow.External.BrowserConnector {
                         string script = msg.Message.Replace("execute:", "");
 
                         MessageReceivedEvent?.Invoke(this, new MessageReceivedEventArgs(script));
+                    }
+
+                    if (msg.Message.StartsWith("resize:")) {
+                        string[] size = msg.Message.Replace("resize:", "").Split(',');
+                        ResizedEvent?.Invoke(this, new System.Drawing.Size(int.Parse(size[0]), int.Parse(size[1])));
                     }
                 }
             }
