@@ -15,6 +15,7 @@ using PriteTor.BI3D.Revit.Core.Hasher;
 using PriteTor.BI3D.Revit.Addin.Licensing;
 using PriteTor.BI3D.Revit.Core.Implementations;
 using PriteTor.BI3D.Revit.Addin.Storage;
+using PriteTor.BI3D.Revit.Core.LinkedDocuments;
 
 namespace PriteTor.BI3D.Revit.Addin
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PriteTor.BI3D.Revit.Addin.Auth;
-using System.Text.Json;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using PriteTor.BI3D.Revit.Addin.Dialogs;
@@ -8,9 +7,6 @@ using PriteTor.BI3D.Revit.Core;
 using System.Net.Http;
 using Quavimex.Common.IpcBrowser.Webview2.Controller;
 using Microsoft.Extensions.DependencyInjection;
-using static PriteTor.BI3D.Revit.Addin.AppExtensions.ServiceExtensions;
-using PriteTor.BI3D.Revit.Addin.Services;
-using PriteTor.BI3D.Revit.Core.Utilities;
 using PriteTor.BI3D.Revit.Addin.Storage;
 
 namespace PriteTor.BI3D.Revit.Addin

@@ -359,10 +359,11 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                         ms.Write(idLengthBytes, 0, idLengthBytes.Length);
                         ms.Write(nameBytes, 0, nameBytes.Length);
                         // Each scene is its name, length-prefixed, then six floats: eye position
-                        // followed by target position, both converted by To3DBIPosition.
+                        // followed by target position, both moved to the chosen origin like the
+                        // geometry and converted by To3DBIPosition.
                         var orientation = scene.GetOrientation();
-                        var source = XYZExtensions.To3DBIPosition(orientation.EyePosition);
-                        var target = XYZExtensions.To3DBIPosition(orientation.EyePosition + (orientation.ForwardDirection * SCENES_TARGET_DISTANCE_FEET));
+                        var source = XYZExtensions.To3DBIPosition(baseTransform.OfPoint(orientation.EyePosition));
+                        var target = XYZExtensions.To3DBIPosition(baseTransform.OfPoint(orientation.EyePosition + (orientation.ForwardDirection * SCENES_TARGET_DISTANCE_FEET)));
                         var floats = new float[] { source.X, source.Y, source.Z, target.X, target.Y, target.Z };
                         foreach (var f in floats)
                         {

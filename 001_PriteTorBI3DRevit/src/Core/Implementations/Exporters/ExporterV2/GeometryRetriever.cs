@@ -217,6 +217,8 @@ internal class GeometryRetriever : IExportContext
                 resultContainer.Indices.Add(indexInFloat3);
 
                 int nextVertexInFacet = j == facet.Count - 1 ? 0 : j + 1;
+                // The next corner in the order the corners are written.
+                if (currentTransformation.Determinant < 0) nextVertexInFacet = facet.Count - (nextVertexInFacet + 1);
                 uint secondIndex = facet[nextVertexInFacet];
                 Position secondPosition = points[(int) secondIndex];
 
@@ -288,12 +290,12 @@ internal class GeometryRetriever : IExportContext
     }
 
     /// <summary>
-    /// Outermost link first, then the current element; this works because a Stack enumerates from
-    /// top to bottom.
+    /// Outermost link first, then the current element; a Stack enumerates from its top, the
+    /// innermost link, so its ids are reversed.
     /// </summary>
     LinkedElementIdPath GetCurrentElementIdPath()
     {
-        var ids = new List<ElementId>(linkIdStack);
+        var ids = new List<ElementId>(linkIdStack.Reverse());
         ids.Add(elementIdStack.Peek());
         return new LinkedElementIdPath(ids);
     }
