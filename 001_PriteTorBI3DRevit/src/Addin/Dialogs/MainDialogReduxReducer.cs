@@ -123,6 +123,9 @@ namespace PriteTor.BI3D.Revit.Addin.Dialogs
                 type = MainDialogReduxStateOptionType.ByOptionValueType(o.OptionValueType),
                 value = chosenValues[o.Id],
                 options = o.PossibleValues.Select(v => new MainDialogReduxStateSelectOptionValue { value = v.Value, label = v.Label }).ToList(),
+                min = o.Min,
+                max = o.Max,
+                step = o.Step,
             }).ToList();
         }
 
@@ -205,6 +208,12 @@ namespace PriteTor.BI3D.Revit.Addin.Dialogs
         /// Starts as an empty list so option types other than select still carry a list.
         /// </summary>
         public List<MainDialogReduxStateSelectOptionValue>? options { get; set; } = new List<MainDialogReduxStateSelectOptionValue>();
+        /// <summary>
+        /// The bounds and step of a number option.
+        /// </summary>
+        public double min { get; set; }
+        public double max { get; set; }
+        public double step { get; set; }
     }
 
     internal class MainDialogReduxStateSelectOptionValue
