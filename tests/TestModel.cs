@@ -58,7 +58,7 @@ internal class TestModel
         new Element(Document)
         {
             Category = new Category(BuiltInCategory.OST_ProjectBasePoint),
-            BoundingBox = new BoundingBoxXYZ { Min = new XYZ(5, 5, 0), Max = new XYZ(6, 6, 1) },
+            BoundingBox = new BoundingBoxXYZ { Min = new XYZ(5, 5, 0) },
         };
 
         var contextView = new View3D(Document) { Name = "3DBI-Context" };

@@ -22,7 +22,6 @@ public class XYZ
     public XYZ Multiply(double value) => new(X * value, Y * value, Z * value);
 
     public static XYZ operator +(XYZ left, XYZ right) => new(left.X + right.X, left.Y + right.Y, left.Z + right.Z);
-    public static XYZ operator -(XYZ left, XYZ right) => new(left.X - right.X, left.Y - right.Y, left.Z - right.Z);
     public static XYZ operator *(XYZ left, double value) => left.Multiply(value);
 
     internal double DotProduct(XYZ other) => X * other.X + Y * other.Y + Z * other.Z;
@@ -32,7 +31,6 @@ public class XYZ
 public class BoundingBoxXYZ
 {
     public XYZ Min { get; set; }
-    public XYZ Max { get; set; }
 }
 
 public class Transform

@@ -62,7 +62,7 @@ public class ForgeTypeId
 {
     public ForgeTypeId(string typeId) { TypeId = typeId; }
 
-    public string TypeId { get; }
+    internal string TypeId { get; }
     public bool IsValidObject => true;
 
     public override bool Equals(object obj) => obj is ForgeTypeId other && other.TypeId == TypeId;
