@@ -17,34 +17,34 @@ namespace PriteTor.BI3D.Revit.Addin.Dialogs
     /// </summary>
     internal class MainDialogReduxReducer : IReduxReducer
     {
-        public const string ACTION_INIT = "INIT";
+        private const string ACTION_INIT = "INIT";
         /// <summary>
         /// payload: {"id": option id, "value": the chosen value}.
         /// </summary>
-        public const string ACTION_SET_OPTION_VALUE = "SET_OPTION_VALUE";
+        private const string ACTION_SET_OPTION_VALUE = "SET_OPTION_VALUE";
         /// <summary>
         /// payload: {"key": licence key}.
         /// </summary>
-        public const string ACTION_ACTIVATE_KEY = "ACTIVATE_KEY";
-        public const string ACTION_START_TRIAL = "START_TRIAL";
-        public const string ACTION_EXPORT = "EXPORT";
-        public const string ACTION_OPEN_PURCHASE_PAGE = "OPEN_PURCHASE_PAGE";
-        public const string ACTION_OPEN_VIEWER_AND_EXAMPLES = "OPEN_VIEWER_AND_EXAMPLES";
+        private const string ACTION_ACTIVATE_KEY = "ACTIVATE_KEY";
+        private const string ACTION_START_TRIAL = "START_TRIAL";
+        private const string ACTION_EXPORT = "EXPORT";
+        private const string ACTION_OPEN_PURCHASE_PAGE = "OPEN_PURCHASE_PAGE";
+        private const string ACTION_OPEN_VIEWER_AND_EXAMPLES = "OPEN_VIEWER_AND_EXAMPLES";
 
-        public const string STATE_DESCRIPTION = "description";
-        public const string STATE_OPTIONS = "options";
+        private const string STATE_DESCRIPTION = "description";
+        private const string STATE_OPTIONS = "options";
         /// <summary>
         /// Each with its name and description.
         /// </summary>
-        public const string STATE_DATA_EXPORTERS = "dataExporters";
+        private const string STATE_DATA_EXPORTERS = "dataExporters";
         /// <summary>
         /// {valid, trial, key, muid}.
         /// </summary>
-        public const string STATE_LICENSE = "license";
+        private const string STATE_LICENSE = "license";
         /// <summary>
         /// A refusal, an error or the path an export wrote.
         /// </summary>
-        public const string STATE_MESSAGE = "message";
+        private const string STATE_MESSAGE = "message";
 
         private readonly IGlobalStore globalStore;
         private readonly IMuidProvider muidProvider;
