@@ -49,6 +49,21 @@ public class ExporterRuleTests
     }
 
     [Fact]
+    public void AProjectBasePointHiddenInTheViewLeavesTheOriginInPlace()
+    {
+        var document = new Document();
+        new Element(document) { Category = new Category(BuiltInCategory.OST_ProjectBasePoint) };
+        var element = new Element(document) { Category = TestModel.Walls };
+        element.Meshes.Add((ElementId.InvalidElementId, TestModel.Quad(new XYZ(1, 1, 0), new XYZ(2, 1, 0), new XYZ(2, 2, 0), new XYZ(1, 2, 0))));
+        var view = new View3D(document);
+        view.VisibleElementIds.Add(element.Id);
+
+        var file = Export(view, new() { ["origin_provider"] = "project_basepoint" });
+
+        Assert.Equal([-24f, -12f], file.Positions.Select(p => p[0]).Distinct());
+    }
+
+    [Fact]
     public void AnAreaReachesUpToTheNextBuildingStory()
     {
         var document = new Document();

@@ -160,11 +160,12 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                 {
                     // Moves everything so the project base point becomes 0,0,0: the translation is
                     // the negation of the minimum corner of its bounding box in the objects view.
-                    // If no base point is found, the identity transform is kept.
+                    // If no base point is found, or it has no bounding box in that view, the
+                    // identity transform is kept.
                     Element pbp = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectBasePoint).FirstElement();
-                    if (pbp != null)
+                    BoundingBoxXYZ pbpbb = pbp?.get_BoundingBox(objectsView);
+                    if (pbpbb != null)
                     {
-                        BoundingBoxXYZ pbpbb = pbp.get_BoundingBox(objectsView);
                         XYZ min = pbpbb.Min;
                         baseTransform = Transform.CreateTranslation(min.Multiply(-1));
                     }
