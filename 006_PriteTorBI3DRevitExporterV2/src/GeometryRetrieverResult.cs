@@ -19,6 +19,6 @@ namespace PriteTor.BI3D.Revit.ExporterV2
         public List<uint> IdIndices { get; set; }
         public List<RGBA> Colors { get; set; }
         public List<uint> ColorIndices { get; set; }
-        public Dictionary<string, LinkedElementIdPath> ExportedElementIdPathById { get; private set; }
+        public Dictionary<string, LinkedElementIdPath> ExportedElementIdPathById { get; private set; } = new Dictionary<string, LinkedElementIdPath>();
     }
 }
