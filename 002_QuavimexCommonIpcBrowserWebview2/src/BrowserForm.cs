@@ -34,7 +34,7 @@ namespace Quavimex.Common.IpcBrowser.Webview2
             this.Text = configuration.Title;
             if (!string.IsNullOrWhiteSpace(configuration.IconPath) && System.IO.File.Exists(configuration.IconPath))
             {
-                System.Drawing.Bitmap iconBitmap = new System.Drawing.Bitmap(configuration.IconPath);
+                using System.Drawing.Bitmap iconBitmap = new System.Drawing.Bitmap(configuration.IconPath);
                 this.Icon = System.Drawing.Icon.FromHandle(iconBitmap.GetHicon());
             }
 
@@ -171,7 +171,7 @@ namespace Quavimex.Common.IpcBrowser.Webview2
                     }
                     else if (message.Message.StartsWith(BrowserMessages.ExecutePrefix))
                     {
-                        var actionJson = message.Message.Replace(BrowserMessages.ExecutePrefix, "");
+                        var actionJson = message.Message.Substring(BrowserMessages.ExecutePrefix.Length);
                         // Malformed JSON is dropped without notice.
                         if (TryNormalizeJson(actionJson, out var normalizedJson))
                         {
