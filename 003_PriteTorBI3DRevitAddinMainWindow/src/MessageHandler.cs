@@ -102,7 +102,7 @@ namespace PriteTor.BI3D.Revit.Addin.MainWindow.External.BrowserConnector {
                     }
 
                     if (msg.Message.StartsWith("execute:")) {
-                        string script = msg.Message.Replace("execute:", "");
+                        string script = msg.Message.Substring("execute:".Length);
 
                         MessageReceivedEvent?.Invoke(this, new MessageReceivedEventArgs(script));
                     }
