@@ -63,10 +63,10 @@ namespace PriteTor.BI3D.Revit.Core.Implementations
                 Transform transformChild = baseTransform.Multiply(instance.GetTransform());
                 // A fresh copy for each branch keeps sibling links from sharing or extending one
                 // another's chains.
-                List<ElementId> pliids = new List<ElementId>();
-                pliids.AddRange(passedLinkInstanceIds);
-                pliids.Add(instance.Id);
-                IList<LinkedDocumentInformation> sublist = GetLinkedDocuments(linkedDocument, transformChild, true, pliids);
+                List<ElementId> childLinkInstanceIds = new List<ElementId>();
+                childLinkInstanceIds.AddRange(passedLinkInstanceIds);
+                childLinkInstanceIds.Add(instance.Id);
+                IList<LinkedDocumentInformation> sublist = GetLinkedDocuments(linkedDocument, transformChild, true, childLinkInstanceIds);
                 list.AddRange(sublist);
             }
             return list;

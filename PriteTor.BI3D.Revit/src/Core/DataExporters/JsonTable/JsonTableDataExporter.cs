@@ -303,7 +303,7 @@ internal class JsonTableDataExporter : IDataExporter
             }
         }
 
-        var properties = ((object)element).GetType()
+        var properties = element.GetType()
             .GetProperties()
             .Where(p => p.GetIndexParameters().Length == 0); // Only non-indexed properties are supported
 

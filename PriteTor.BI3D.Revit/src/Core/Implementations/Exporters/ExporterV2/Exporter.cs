@@ -131,7 +131,6 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
         /// </summary>
         public Dictionary<string, LinkedElementIdPath> Export(View3D objectsView, Origin origin, bool exportContext, bool exportRoomsAsContext, bool exportRoomsAsBusiness, bool exportScenes, Stream resultStream)
         {
-            View3D activeView = objectsView;
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             // An Origin value that matches neither case stores null, and the other overload would
             // then throw on ToString.
@@ -140,7 +139,7 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
             dictionary.Add(OPTION_ID_INCLUDE_CONTEXT_ROOMS, exportRoomsAsContext);
             dictionary.Add(OPTION_ID_INCLUDE_BUSINESS_ROOMS, exportRoomsAsBusiness);
             dictionary.Add(OPTION_ID_INCLUDE_SCENES, exportScenes);
-            return Export(activeView, dictionary, resultStream);
+            return Export(objectsView, dictionary, resultStream);
         }
 
         /// <summary>
@@ -162,11 +161,11 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                     // the negation of the minimum corner of its bounding box in the objects view.
                     // If no base point is found, or it has no bounding box in that view, the
                     // identity transform is kept.
-                    Element pbp = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectBasePoint).FirstElement();
-                    BoundingBoxXYZ pbpbb = pbp?.get_BoundingBox(objectsView);
-                    if (pbpbb != null)
+                    Element projectBasePoint = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectBasePoint).FirstElement();
+                    BoundingBoxXYZ projectBasePointBoundingBox = projectBasePoint?.get_BoundingBox(objectsView);
+                    if (projectBasePointBoundingBox != null)
                     {
-                        XYZ min = pbpbb.Min;
+                        XYZ min = projectBasePointBoundingBox.Min;
                         baseTransform = Transform.CreateTranslation(min.Multiply(-1));
                     }
                 }
@@ -180,8 +179,8 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                     View3D contextView = viewsProvider.GetContextView3D(doc);
                     if (contextView != null)
                     {
-                        // false marks context geometry, true at 352 marks the objects exported
-                        // from the active view.
+                        // false marks context geometry, true marks the objects exported from the
+                        // active view.
                         GeometryRetriever geometryRetriever = new GeometryRetriever(doc, false, baseTransform, geoResult, elementIdProvider);
                         CustomExporter exporterBI3D = new CustomExporter(doc, geometryRetriever);
                         // A failing element is skipped rather than stopping the whole export.
@@ -205,9 +204,9 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                     // Rooms and spaces are gathered from the root and every loaded link, so linked
                     // ids carry their link instance chain.
                     IList<LinkedDocumentInformation> linkedDocuments = linkedDocumentsUtilities.GetLinkedDocuments(doc, baseTransform, true, new List<ElementId>());
-                    foreach (var tupple in linkedDocuments)
+                    foreach (var linkedDocument in linkedDocuments)
                     {
-                        spaceRetriver.Start(tupple.Document, false, tupple.TransformToRoot, geoResult, elementIdProvider, tupple.PassedLinkInstanceIds, true, true, false);
+                        spaceRetriver.Start(linkedDocument.Document, false, linkedDocument.TransformToRoot, geoResult, elementIdProvider, linkedDocument.PassedLinkInstanceIds, true, true, false);
                     }
                 }
             }
@@ -221,9 +220,9 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                 {
                     var spaceRetriver = new SpatialElementGeometryRetriever();
                     IList<LinkedDocumentInformation> linkedDocuments = linkedDocumentsUtilities.GetLinkedDocuments(doc, baseTransform, true, new List<ElementId>());
-                    foreach (var tupple in linkedDocuments)
+                    foreach (var linkedDocument in linkedDocuments)
                     {
-                        spaceRetriver.Start(tupple.Document, true, tupple.TransformToRoot, geoResult, elementIdProvider, tupple.PassedLinkInstanceIds, includeRooms, includeSpaces, includeAreas);
+                        spaceRetriver.Start(linkedDocument.Document, true, linkedDocument.TransformToRoot, geoResult, elementIdProvider, linkedDocument.PassedLinkInstanceIds, includeRooms, includeSpaces, includeAreas);
                     }
                 }
             }
@@ -247,13 +246,13 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                 ms.Write(timestampBytes, 0, timestampBytes.Length);
                 // License Info
                 int licenseType = licenseTypeProvider.GetLicenseType();
-                byte[] fflagBytes = BitConverter.GetBytes((uint)licenseType);
-                if (BitConverter.IsLittleEndian) Array.Reverse(fflagBytes);
-                ms.Write(fflagBytes, 0, version.Length);
+                byte[] licenseTypeBytes = BitConverter.GetBytes((uint)licenseType);
+                if (BitConverter.IsLittleEndian) Array.Reverse(licenseTypeBytes);
+                ms.Write(licenseTypeBytes, 0, licenseTypeBytes.Length);
                 // id count
-                var vertexCountBytes = BitConverter.GetBytes((uint)geoResult.Ids.Count);
-                if (BitConverter.IsLittleEndian) Array.Reverse(vertexCountBytes);
-                ms.Write(vertexCountBytes, 0, vertexCountBytes.Length);
+                var idCountBytes = BitConverter.GetBytes((uint)geoResult.Ids.Count);
+                if (BitConverter.IsLittleEndian) Array.Reverse(idCountBytes);
+                ms.Write(idCountBytes, 0, idCountBytes.Length);
                 // Each id is a length-prefixed UTF-8 string. The length counts bytes, not
                 // characters.
                 foreach (var id in geoResult.Ids)
@@ -355,9 +354,9 @@ namespace PriteTor.BI3D.Revit.Core.Implementations.Exporters.ExporterV2
                     {
                         var name = viewsProvider.GetSceneName(scene);
                         var nameBytes = Encoding.UTF8.GetBytes(name);
-                        byte[] idLengthBytes = BitConverter.GetBytes((uint)nameBytes.Length);
-                        if (BitConverter.IsLittleEndian) Array.Reverse(idLengthBytes);
-                        ms.Write(idLengthBytes, 0, idLengthBytes.Length);
+                        byte[] nameLengthBytes = BitConverter.GetBytes((uint)nameBytes.Length);
+                        if (BitConverter.IsLittleEndian) Array.Reverse(nameLengthBytes);
+                        ms.Write(nameLengthBytes, 0, nameLengthBytes.Length);
                         ms.Write(nameBytes, 0, nameBytes.Length);
                         // Each scene is its name, length-prefixed, then six floats: eye position
                         // followed by target position, both moved to the chosen origin like the
