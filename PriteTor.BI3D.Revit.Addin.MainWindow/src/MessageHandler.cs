@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Quavimex.Common.IpcBrowser.Webview2.Shared;
 
 namespace PriteTor.BI3D.Revit.Addin.MainWindow.External.BrowserConnector { 
     // WM_COPYDATAメッセージを送受信するためのForm
@@ -80,7 +81,6 @@ namespace PriteTor.BI3D.Revit.Addin.MainWindow.External.BrowserConnector {
                     Handle,
                     ref cds
                 );
-                int err = Marshal.GetLastWin32Error();
             }
             finally {
                 Marshal.FreeHGlobal(msgPtr);
@@ -93,22 +93,22 @@ namespace PriteTor.BI3D.Revit.Addin.MainWindow.External.BrowserConnector {
                 if (data.cbData == Marshal.SizeOf(typeof(MessageStruct))) {
                     // Web Browserプロセスから送信されたWM_COPYDATAを受け取る
                     var msg = (MessageStruct)Marshal.PtrToStructure(data.lpData, typeof(MessageStruct));
-                    if (msg.Message.StartsWith("handle:")) {
-                        BrowserHandle = new IntPtr(int.Parse(msg.Message.Replace("handle:", "")));
+                    if (msg.Message.StartsWith(BrowserMessages.HandlePrefix)) {
+                        BrowserHandle = new IntPtr(int.Parse(msg.Message.Replace(BrowserMessages.HandlePrefix, "")));
                     }
 
-                    if(msg.Message.StartsWith("close:")) {
+                    if(msg.Message.StartsWith(BrowserMessages.ClosePrefix)) {
                         BrowserHandle = IntPtr.Zero;
                     }
 
-                    if (msg.Message.StartsWith("execute:")) {
-                        string script = msg.Message.Substring("execute:".Length);
+                    if (msg.Message.StartsWith(BrowserMessages.ExecutePrefix)) {
+                        string script = msg.Message.Substring(BrowserMessages.ExecutePrefix.Length);
 
                         MessageReceivedEvent?.Invoke(this, new MessageReceivedEventArgs(script));
                     }
 
-                    if (msg.Message.StartsWith("resize:")) {
-                        string[] size = msg.Message.Replace("resize:", "").Split(',');
+                    if (msg.Message.StartsWith(BrowserMessages.ResizePrefix)) {
+                        string[] size = msg.Message.Replace(BrowserMessages.ResizePrefix, "").Split(',');
                         ResizedEvent?.Invoke(this, new System.Drawing.Size(int.Parse(size[0]), int.Parse(size[1])));
                     }
                 }

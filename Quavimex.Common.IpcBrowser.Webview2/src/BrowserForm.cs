@@ -59,7 +59,7 @@ namespace Quavimex.Common.IpcBrowser.Webview2
                     // form opens unattached.
                     User32.SetWindowLong(new HandleRef(this, this.Handle), -8, parentHWnd);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -112,9 +112,9 @@ namespace Quavimex.Common.IpcBrowser.Webview2
             {
                 try
                 {
-                    Process p = Process.GetProcessById(configuration.ParentProcessId);
+                    Process.GetProcessById(configuration.ParentProcessId);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     this.Close();
                 }
@@ -242,8 +242,8 @@ namespace Quavimex.Common.IpcBrowser.Webview2
             await this.webView.EnsureCoreWebView2Async(env);
 
             // Dev tools and the default context menu are available only in debug mode.
-            this.webView.CoreWebView2.Settings.AreDevToolsEnabled = this.configuration.IsDebug ? true : false;
-            this.webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = this.configuration.IsDebug ? true : false;
+            this.webView.CoreWebView2.Settings.AreDevToolsEnabled = this.configuration.IsDebug;
+            this.webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = this.configuration.IsDebug;
             this.webView.CoreWebView2.Settings.IsGeneralAutofillEnabled = false;
 
             this.webView.WebMessageReceived += WebView_WebMessageReceived;
@@ -272,7 +272,7 @@ namespace Quavimex.Common.IpcBrowser.Webview2
         private void WebView_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
             string json = e.WebMessageAsJson;
-            this.browserToRevitActions.Enqueue("execute:" + json);
+            this.browserToRevitActions.Enqueue(BrowserMessages.ExecutePrefix + json);
         }
 
         private void Form_Browser_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
