@@ -41,7 +41,7 @@ namespace PriteTor.BI3D.Revit.DataExporter.JsonTable
             var result = new JsonTableDataExporterResult();
             // The output path swaps the given file's extension for "_data.json" in the same
             // folder, e.g. "C:\out\model.3dbi" becomes "C:\out\model_data.json".
-            path = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + "_data." + Extension);
+            path = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + FILE_SUFFIX + "." + Extension);
 
             var objectDictionaryByObjectId = new Dictionary<string, Dictionary<string, object>>();
             // Id and CategoryName are seeded so they always count as columns even before any

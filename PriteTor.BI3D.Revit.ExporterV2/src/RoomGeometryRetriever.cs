@@ -54,17 +54,17 @@ namespace PriteTor.BI3D.Revit.ExporterV2
             indexForColor = new Dictionary<RGBA, uint>();
             for (uint i = 0; i < resultContainer.Colors.Count; i++)
             {
-                RGBA id = resultContainer.Colors[(int)i];
-                indexForColor.Add(id, i);
+                RGBA color = resultContainer.Colors[(int)i];
+                indexForColor.Add(color, i);
             }
 
-            ElementMulticategoryFilter dareaFilter = new ElementMulticategoryFilter(new List<BuiltInCategory>() { BuiltInCategory.OST_MEPSpaces, BuiltInCategory.OST_Rooms });
-            List<Element> fl = new FilteredElementCollector(document).WherePasses(dareaFilter).WhereElementIsNotElementType().ToList();
+            ElementMulticategoryFilter spatialElementFilter = new ElementMulticategoryFilter(new List<BuiltInCategory>() { BuiltInCategory.OST_MEPSpaces, BuiltInCategory.OST_Rooms });
+            List<Element> elements = new FilteredElementCollector(document).WherePasses(spatialElementFilter).WhereElementIsNotElementType().ToList();
             // Finish boundaries measure to the wall finish face; free boundary faces are kept so
             // faces without a bounding element still get subfaces.
             SpatialElementGeometryCalculator calculator = new SpatialElementGeometryCalculator(document, new SpatialElementBoundaryOptions() { SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Finish, StoreFreeBoundaryFaces = true });
 
-            foreach (Element element in fl)
+            foreach (Element element in elements)
             {
                 SpatialElement spatialElement = element as SpatialElement;
                 if (spatialElement == null)

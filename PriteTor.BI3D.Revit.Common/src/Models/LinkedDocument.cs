@@ -61,12 +61,12 @@ namespace PriteTor.BI3D.Revit.Common.Models
         {
             // Order-insensitive hash: paths with the same ids in different order collide but still
             // compare unequal.
-            int mulString = ElementIds.Count.GetHashCode();
+            int hashCode = ElementIds.Count.GetHashCode();
             foreach (var id in ElementIds)
             {
-                mulString ^= id.IntegerValue.GetHashCode();
+                hashCode ^= id.IntegerValue.GetHashCode();
             }
-            return mulString;
+            return hashCode;
         }
     }
 }
